@@ -195,6 +195,11 @@ namespace GARLEZO.Core
                     }
                 }
 
+                if (ReceiveHttpDataHandler != null)
+                {
+                    ReceiveHttpDataHandler(this, new ReceiveEventArgs(exchangeInfo.Code, postData));
+                }
+
                 responseString = ToXml(exchangeInfo);
 
             }
@@ -280,7 +285,7 @@ namespace GARLEZO.Core
             b = bool.TryParse(ConfigurationManager.AppSettings["ShowHttpHandleInfo"], out  b) && b;
             if (b)
             {
-                Console.WriteLine("");
+                Console.WriteLine(msg);
             }
         }
 

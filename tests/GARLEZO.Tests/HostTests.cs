@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using GARLEZO.Core;
 using GARLEZO.IService;
 using Xunit;
@@ -10,6 +14,13 @@ namespace GARLEZO.Tests
     [Collection("Host")]
     public class HostTests
     {
+        private readonly HostFixture _fixture;
+
+        public HostTests(HostFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
         private static string Exchange(string interfaceName, string methodName)
         {
             return Serializator.Serialize(new KXEchangeInfo
@@ -35,6 +46,46 @@ namespace GARLEZO.Tests
             KXEchangeInfo missing = HostFixture.Post(Exchange(typeof(IUserService).FullName, "Delete"));
             Assert.Equal(-1, missing.Code);
             Assert.Equal("类型GARLEZO.IService.IUserService上未找到的方法Delete定义!", missing.Msg);
+        }
+
+        [Fact]
+        public void ReceiveHttpDataHandler_HearsEachRequest()
+        {
+            var heard = new List<ReceiveEventArgs>();
+            EventHandler<ReceiveEventArgs> handler = (sender, e) => { lock (heard) heard.Add(e); };
+            _fixture.Host.ReceiveHttpDataHandler += handler;
+            try
+            {
+                string good = Exchange(typeof(IUserService).FullName, "GetNameById");
+                HostFixture.Post(good);
+                HostFixture.Post("");
+                lock (heard)
+                {
+                    Assert.Equal(new[] { 0, -1 }, heard.Select(e => e.Code));
+                    Assert.Equal(good, heard[0].Text);
+                }
+            }
+            finally
+            {
+                _fixture.Host.ReceiveHttpDataHandler -= handler;
+            }
+        }
+
+        [Fact]
+        public void LogInfo_WritesTheMessage_WhenShowHttpHandleInfoIsTrue()
+        {
+            TextWriter original = Console.Out;
+            var writer = new StringWriter();
+            Console.SetOut(writer);
+            try
+            {
+                KXHttpHost.LogInfo("收到请求[测试]");
+            }
+            finally
+            {
+                Console.SetOut(original);
+            }
+            Assert.Contains("收到请求[测试]", writer.ToString());
         }
 
         [Fact]
