@@ -62,6 +62,11 @@ namespace GARLEZO.Core
         /// </summary>
         private KXInstanceMgr _InstanceMgr = null;
 
+        /// <summary>
+        /// 当前的Http监听对象,Stop时关闭它以退出阻塞的GetContext并释放端口
+        /// </summary>
+        private HttpListener _listener = null;
+
         #endregion
 
         public KXHttpHost(KXInstanceMgr mgr, string httpUrl)
@@ -104,9 +109,10 @@ namespace GARLEZO.Core
         private void HandleHttpRequest()
         {
             Console.WriteLine("进入Http服务线程:" + System.Threading.Thread.CurrentThread.ManagedThreadId);
+            HttpListener current = null;
             try
             {
-                using (HttpListener _httpListener = new HttpListener())
+                using (HttpListener _httpListener = current = _listener = new HttpListener())
                 {
                     _httpListener.Prefixes.Add(HttpUrl);//添加监听 地址和端口
                     _httpListener.Start();//开启监听
@@ -135,7 +141,7 @@ namespace GARLEZO.Core
             }
             finally
             {
-                if (Enable)
+                if (Enable && _listener == current)//已被Stop关闭的监听不再重试
                 {
                     System.Threading.Thread.Sleep(5000);
                     ThreadPool.QueueUserWorkItem((o) =>
@@ -240,6 +246,12 @@ namespace GARLEZO.Core
         {
             Enable = false; //标志设置下，http服务线程会自动退出
             IsRuning = false;
+            HttpListener listener = _listener;
+            _listener = null;
+            if (listener != null)
+            {
+                listener.Close(); //关闭监听,阻塞在GetContext上的http服务线程随即退出
+            }
         }
         #region IDisposable Members
 

@@ -25,12 +25,19 @@ namespace GARLEZO.Tests
             mgr.AddService<IUserService>(() => new UserService());
             Host = new KXHttpHost(mgr, Url);
             Host.Start();
-            //Start等待3秒后才监听,轮询直到服务端应答
+            WaitForAnswer(Url);
+        }
+
+        /// <summary>
+        /// Start等待3秒后才监听,轮询直到url上的服务端应答
+        /// </summary>
+        public static void WaitForAnswer(string url)
+        {
             for (var i = 0; ; i++)
             {
                 try
                 {
-                    Post("");
+                    Post("", url);
                     return;
                 }
                 catch (WebException) when (i < 100)
@@ -41,13 +48,13 @@ namespace GARLEZO.Tests
         }
 
         /// <summary>
-        /// 把原始数据POST到服务端,返回应答的KXEchangeInfo
+        /// 把原始数据POST到服务端(默认KXServiceUrl),返回应答的KXEchangeInfo
         /// </summary>
-        public static KXEchangeInfo Post(string body)
+        public static KXEchangeInfo Post(string body, string url = null)
         {
             using (var client = new WebClient())
             {
-                byte[] response = client.UploadData(Url, Encoding.UTF8.GetBytes(body));
+                byte[] response = client.UploadData(url ?? Url, Encoding.UTF8.GetBytes(body));
                 return Serializator.Deserialize<KXEchangeInfo>(Encoding.UTF8.GetString(response));
             }
         }

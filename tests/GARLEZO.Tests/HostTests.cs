@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using GARLEZO.Core;
 using GARLEZO.IService;
+using GARLEZO.Service;
 using Xunit;
 
 namespace GARLEZO.Tests
@@ -46,6 +48,29 @@ namespace GARLEZO.Tests
             KXEchangeInfo missing = HostFixture.Post(Exchange(typeof(IUserService).FullName, "Delete"));
             Assert.Equal(-1, missing.Code);
             Assert.Equal("类型GARLEZO.IService.IUserService上未找到的方法Delete定义!", missing.Msg);
+        }
+
+        [Fact]
+        public void Stop_ReleasesThePort_AndStartServesAgain()
+        {
+            const string url = "http://127.0.0.1:5612/";
+            var mgr = new KXInstanceMgr();
+            mgr.AddService<IUserService>(() => new UserService());
+            using (var host = new KXHttpHost(mgr, url))
+            {
+                host.Start();
+                HostFixture.WaitForAnswer(url);
+                host.Stop();
+                using (var listener = new HttpListener())
+                {
+                    listener.Prefixes.Add(url);
+                    listener.Start();
+                }
+
+                host.Start();
+                HostFixture.WaitForAnswer(url);
+                Assert.Equal(-1, HostFixture.Post("", url).Code);
+            }
         }
 
         [Fact]
