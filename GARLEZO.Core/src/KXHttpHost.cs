@@ -112,24 +112,21 @@ namespace GARLEZO.Core
             HttpListener current = null;
             try
             {
-                using (HttpListener _httpListener = current = _listener = new HttpListener())
+                using (HttpListener httpListener = current = _listener = new HttpListener())
                 {
-                    _httpListener.Prefixes.Add(HttpUrl);//添加监听 地址和端口
-                    _httpListener.Start();//开启监听
+                    httpListener.Prefixes.Add(HttpUrl);//添加监听 地址和端口
+                    httpListener.Start();//开启监听
                     Console.WriteLine("开始监听");
 
 
                      while (Enable)
                     {
-                        var stopWatch = new System.Diagnostics.Stopwatch();
-                        stopWatch.Start();
-                        HttpListenerContext context = _httpListener.GetContext();//获取http服务响应的上下文
+                        HttpListenerContext context = httpListener.GetContext();//获取http服务响应的上下文
                         ThreadPool.QueueUserWorkItem((o) =>
                         {
                             HandleRequest(context);
                         });
 
-                        stopWatch.Stop();
                         Thread.Sleep(500); //睡500毫秒 是查询状态 是否设置http服务退出
                     }
                     
@@ -187,9 +184,7 @@ namespace GARLEZO.Core
                     }
 
                     KXInvokeServerHandle svrHandle = new KXInvokeServerHandle(_InstanceMgr);
-                    KXEchangeInfo exinfo = svrHandle.Handle4Server(postData);
-
-                    exchangeInfo = exinfo;
+                    exchangeInfo = svrHandle.Handle4Server(postData);
                 }
                 catch (Exception ex)
                 {

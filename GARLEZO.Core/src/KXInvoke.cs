@@ -91,17 +91,12 @@ namespace GARLEZO.Core
             {
                 throw new Exception(string.Format("类型{0}上未找到的方法{1}定义!", reqInfo.InterfaceName, reqInfo.MethodName));
             }
-            if (method.ReturnType == Type.GetType("System.Void"))
-            {
-
-            }
             var inputData = Serializator.Deserialize(inType, reqInfo.Data);
             //反射执行服务方法
             var output = method.Invoke(instance, new object[] { inputData });
 
-            object outputData = (object)output;
             //序列化输出结果
-            reqInfo.Data = Serializator.Serialize(outputData);
+            reqInfo.Data = Serializator.Serialize(output);
             reqInfo.Code = 0;
 
             return reqInfo;

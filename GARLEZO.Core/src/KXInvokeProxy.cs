@@ -34,7 +34,7 @@ namespace GARLEZO.Core
 
             this.PostProceede(msg);
 
-            return new ReturnMessage(resulte.OutModel, new object[] { }, 0, null, (IMethodCallMessage)call);
+            return new ReturnMessage(resulte.OutModel, new object[] { }, 0, null, call);
         }
 
         /// <summary>
@@ -64,7 +64,6 @@ namespace GARLEZO.Core
         public static T Fetch<T>() where T : class
         {
             KXInvokeProxy p = new KXInvokeProxy(typeof(T));
-            object t = p.GetTransparentProxy();
             return p.GetTransparentProxy() as T;
         }
     }

@@ -35,8 +35,7 @@ namespace GARLEZO.Core
                 dcSerializer.WriteObject(writer, instance);
             }
 
-            var returnXml = xml.ToString();
-            return returnXml;
+            return xml.ToString();
         }
 
         public static Object Deserialize(Type type, string xml)
